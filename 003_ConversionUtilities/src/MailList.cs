@@ -1,3 +1,5 @@
+using EvbeDex.Converters.Common;
+
 namespace ConversionUtilities
 {
 	public class MailList
@@ -9,7 +11,7 @@ namespace ConversionUtilities
 		/// <summary>
 		/// new lists default to letting subscribers post
 		/// </summary>
-		public MailListPostingPermissions postingPermissions = MailListPostingPermissions.Subscribers;
+		public PostPermissionType postingPermissions = PostPermissionType.Subscribers;
 
 		public bool replyToList = false;
 

@@ -796,11 +796,11 @@ namespace ConversionUtilities
             // "mail.example.com" becomes "mail\.example\.com".
             string aName = AliasName.Trim().Replace("\\", "\\\\").Replace(".", "\\.").Replace("$", "\\$").Replace("^", "\\^").Replace("{", "\\{").Replace("[", "\\[").Replace("(", "\\(").Replace("|", "\\|").Replace(")", "\\)").Replace("*", "\\*").Replace("+", "\\+").Replace("?", "\\?");
 
-            // This matches a whole <Alias> element whose <name> equals the alias, ignoring case,
-            // along with the whitespace that follows it. The pattern allows any whitespace between
-            // tags and any text inside <domain>, so each matching entry is removed no matter which
-            // domain it points to.
-            System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"<Alias>\s*<name>\s*" + aName + @"\s*<\/name>\s*<domain>[^<]*<\/domain>\s*<\/Alias>\s*", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
+            // This matches a whole <DomainAlias> entry whose name equals the alias, ignoring case,
+            // self-closing or with its closing tag, along with the whitespace that follows it. Any
+            // domain attribute matches, so each matching entry is removed no matter which domain
+            // it points to.
+            System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"<DomainAlias\s+name=""\s*" + aName + @"\s*""\s+domain=""[^""]*""\s*(/>|>\s*<\/DomainAlias>)\s*", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
             data = r.Replace(data, "");
             while (true)
             {
@@ -1258,9 +1258,9 @@ namespace ConversionUtilities
                                     try
                                     {
                                         // The registry integer is cast straight to
-                                        // MailListPostingPermissions, so both sides must use the
+                                        // PostPermissionType, so both sides must use the
                                         // same numeric values.
-                                        ml.postingPermissions = (MailListPostingPermissions)(int)rkList.GetValue("Restricted");
+                                        ml.postingPermissions = (PostPermissionType)(int)rkList.GetValue("Restricted");
                                     }
                                     catch
                                     {
@@ -2163,11 +2163,11 @@ namespace ConversionUtilities
 
         }
 
-        public MailDigestSendTriggerType ParseMailDigestSendTriggerType(string s)
+        public DigestSendTriggerType ParseMailDigestSendTriggerType(string s)
         {
             if (s == null)
             {
-                return MailDigestSendTriggerType.Manual;
+                return DigestSendTriggerType.Manual;
             }
             else
             {
@@ -2176,33 +2176,33 @@ namespace ConversionUtilities
                 // text falls back to Manual.
                 if (s.IndexOf("daily") != -1)
                 {
-                    return MailDigestSendTriggerType.Daily;
+                    return DigestSendTriggerType.Daily;
                 }
                 else if (s.IndexOf("bi-week") != -1)
                 {
-                    return MailDigestSendTriggerType.Biweekly;
+                    return DigestSendTriggerType.Biweekly;
                 }
                 else if (s.IndexOf("week") != -1)
                 {
-                    return MailDigestSendTriggerType.Weekly;
+                    return DigestSendTriggerType.Weekly;
                 }
                 else if (s.IndexOf("month") != -1)
                 {
-                    return MailDigestSendTriggerType.Monthly;
+                    return DigestSendTriggerType.Monthly;
                 }
                 else if (s.IndexOf("user") != -1)
                 {
-                    return MailDigestSendTriggerType.UserDefined;
+                    return DigestSendTriggerType.UserDefined;
                 }
                 else if (s.IndexOf("size") != -1)
                 {
-                    return MailDigestSendTriggerType.SizeExceeds;
+                    return DigestSendTriggerType.SizeExceeds;
                 }
                 else if (s.IndexOf("manual") != -1)
                 {
-                    return MailDigestSendTriggerType.Manual;
+                    return DigestSendTriggerType.Manual;
                 }
-                return MailDigestSendTriggerType.Manual;
+                return DigestSendTriggerType.Manual;
             }
         }
 
