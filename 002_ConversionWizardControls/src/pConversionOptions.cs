@@ -4,7 +4,6 @@ namespace ConversionWizard.Controls
 	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
-	using MailDomainConversionUtilities;
 
 	/// <summary>
 	/// Wizard page holding the conversion settings that the progress page reads when the run

@@ -4,7 +4,6 @@ namespace ConversionWizard.Controls
 	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
-	using MailDomainConversionUtilities;
 	using ConversionUtilities;
 
 	/// <summary>

@@ -5,7 +5,6 @@ namespace ConversionWizard.Controls
 	using System.Collections;
 	using System.ComponentModel;
 	using System.Windows.Forms;
-	using MailDomainConversionUtilities;
 
 	/// <summary>
 	/// Wizard page that runs the conversion on a background thread and polls shared state to show
@@ -242,7 +241,7 @@ namespace ConversionWizard.Controls
 		{
 			try 
 			{
-				string scheduledTaskPassword = "";
+				string[] scheduledTaskPassword = null;
 
 				// Clears the shared log so the timer shows only this run.
 				ConversionUtilities.Utility.Instance().sbLog.Length = 0;

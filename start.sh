@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Builds the wizard, writes the sample source server (stubs/imail) into sample/ and starts the
+# wizard on it under Mono, with MONO_REGISTRY_PATH pointing at the sample's registry. Without a
+# display it runs under xvfb-run.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build ConversionWizard.sln -c Release -nologo -v q -clp:ErrorsOnly
+stubs/imail/make-sample.sh sample
+export MONO_REGISTRY_PATH="$PWD/sample/registry"
+wizard="$PWD/002_ConversionWizardControls/bin/Release/net48/ConversionWizard.exe"
+cd sample
+if [ -n "${DISPLAY:-}" ]; then mono "$wizard"; else xvfb-run -a mono "$wizard"; fi
