@@ -295,5 +295,25 @@ namespace ConversionWizard.Tests
                 Assert.Equal(new[] { "ann@x.com", "bo@x.com" }, U.GetEmailAddresses(t["users.lst"]).Cast<string>().OrderBy(a => a));
             }
         }
+
+        [Fact]
+        public void StopServiceStopsTheListedServicesThroughTheWmiStandIn()
+        {
+            using (SourceServer s = new SourceServer())
+            {
+                string services = @"SYSTEM\CurrentControlSet\Services\";
+                foreach (string name in new[] { "smtpd32", "IMAP4D32", "unrelated" })
+                    Registry.LocalMachine.CreateSubKey(services + name).SetValue("State", "Running");
+
+                U.StopSmarterMailService("localhost", "", "");
+
+                // the stand-in in the output folder, not Mono's own System.Management
+                Assert.Empty(typeof(System.Management.ManagementScope).Assembly.GetName().GetPublicKeyToken());
+                Assert.Equal("Stopped", Registry.LocalMachine.OpenSubKey(services + "smtpd32").GetValue("State"));
+                Assert.Equal("Stopped", Registry.LocalMachine.OpenSubKey(services + "imap4d32").GetValue("State"));
+                Assert.Equal("Running", Registry.LocalMachine.OpenSubKey(services + "unrelated").GetValue("State"));
+                Assert.Null(Registry.LocalMachine.OpenSubKey(services + "pop3d32"));
+            }
+        }
     }
 }

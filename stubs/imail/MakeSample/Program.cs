@@ -25,6 +25,9 @@ class MakeSample
         global.SetValue("TopDir", top);
         global.SetValue("Version", "7.13");
         Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\SMTPD32\Parameters").SetValue("NoRelayLocal", 1);
+        // the source server's services, running (the WMI stand-in stops them)
+        foreach (string service in new[] { "smtpd32", "pop3d32", "pserve", "whoisd32", "fingrd32", "syslogd", "iwebmsg", "imap4d32", "ildap", "imonitor", "iwebcal" })
+            Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\" + service).SetValue("State", "Running");
 
         // example.com: two users with mail, a list with subscribers, aliases and a domain alias
         Domain("example.com", "$virtual0", 52428800);
