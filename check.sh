@@ -7,6 +7,10 @@ dotnet build ConversionWizard.sln -c Release -nologo -v q -clp:ErrorsOnly
 run="$PWD/.test-run"
 rm -rf "$run"; mkdir -p "$run/registry"
 export MONO_REGISTRY_PATH="$run/registry"
+# the ODBC stand-ins (stubs/odbc): PostgreSQL of the run's own, on 127.0.0.1
+pg=$(mktemp -d /tmp/conversion-pg.XXXXXX)
+trap 'stubs/odbc/pg-stop.sh "$pg"; rm -rf "$pg"' EXIT
+eval "$(stubs/odbc/pg-start.sh "$pg")"
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 set +e
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \

@@ -295,7 +295,9 @@ namespace ConversionWizard.Controls
 				}
 				ConversionUtilities.Utility.Instance().Log("Ended at " + DateTime.Now.ToString());
 
-				MessageBox.Show(String.Format("The conversion has finished.\r\n\r\nStarted: {0}\r\nEnded: {1}", started, DateTime.Now), this.Text);
+				// Shown from the page's own thread: a second message loop on this worker thread
+				// competes with it for the window system's events and can hang both.
+				this.Invoke(new MethodInvoker(delegate { MessageBox.Show(String.Format("The conversion has finished.\r\n\r\nStarted: {0}\r\nEnded: {1}", started, DateTime.Now), this.Text); }));
 			}
 			catch (Exception ex)
 			{

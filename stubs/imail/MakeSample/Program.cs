@@ -4,6 +4,7 @@
 // Paths are joined the way the converter joins them, so a '\' stays in the name, as the converter
 // reads it under Mono.
 using System;
+using System.Data.Odbc;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
@@ -61,11 +62,31 @@ class MakeSample
         string dave = User("sample.org", "dave", "dave1234", "Dave", 0);
         MailFolder(dave, "main", 2001, 2);
 
+        // dbusers.example.org: its users in the ODBC user table (DSN imailusers, stubs/odbc)
+        RegistryKey db = Domain("dbusers.example.org", "$virtual2", 0);
+        db.SetValue("AuthDatabaseDLL", "IMailODBC.dll*imailusers*sampleusers");
+        Sql("DROP TABLE IF EXISTS sampleusers");
+        Sql("CREATE TABLE sampleusers (userid text, password text, flags integer, fullname text, maxmsgs integer, maxsize integer, mailaddr text)");
+        Sql("INSERT INTO sampleusers VALUES (?, ?, ?, ?, ?, ?, ?)", "erin", "erin-pw", 1, "Erin Stone", 500, 20971520, "erin@dbusers.example.org");
+        Sql("INSERT INTO sampleusers VALUES (?, ?, ?, ?, ?, ?, ?)", "fred", "fred-pw", 0, "Fred Lane", 100, 5242880, "fred@dbusers.example.org");
+        string erin = Path.Combine(Path.Combine(top, "dbusers.example.org"), @"users\erin");
+        Directory.CreateDirectory(erin);
+        MailFolder(erin, "main", 3001, 2);
+
+        // WorkgroupShare: bob's contacts in its database (stand-in: the same PostgreSQL database)
+        File.WriteAllText(top + @"\WorkgroupShare\Data\WorkgroupShare.mdb", "");
+        Sql("DELETE FROM EmailAddresses");
+        Sql("DELETE FROM Contacts");
+        Sql("DELETE FROM Users");
+        Sql("INSERT INTO Users VALUES (?, ?)", 1, "bob@example.com");
+        Sql("INSERT INTO Contacts VALUES (?, ?, ?)", 1, 1, "Grace Hopper");
+        Sql("INSERT INTO EmailAddresses VALUES (?, ?)", 1, "grace@example.org");
+
         Registry.LocalMachine.Flush();
         Console.WriteLine("sample source server written under " + folder);
     }
 
-    static void Domain(string name, string address, int maxSize)
+    static RegistryKey Domain(string name, string address, int maxSize)
     {
         RegistryKey key = Registry.LocalMachine.CreateSubKey(Domains + @"\" + name);
         key.SetValue("Address", address);
@@ -73,6 +94,19 @@ class MakeSample
         key.SetValue("MaxSize", maxSize);
         key.SetValue("MaxUsers", 50);
         Directory.CreateDirectory(Path.Combine(top, name));
+        return key;
+    }
+
+    static void Sql(string sql, params object[] values)
+    {
+        using (OdbcConnection con = new OdbcConnection("DSN=imailusers"))
+        using (OdbcCommand cmd = new OdbcCommand(sql, con))
+        {
+            foreach (object value in values)
+                cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, value);
+            con.Open();
+            cmd.ExecuteNonQuery();
+        }
     }
 
     /// <summary>IMail's password form: each character plus the code of the user name's character at the same position, as two hex digits.</summary>
