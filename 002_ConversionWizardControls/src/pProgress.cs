@@ -349,8 +349,8 @@ namespace ConversionWizard.Controls
 				}
 				
 				// Workers are aborted one by one; failures are ignored so the rest still get
-				// aborted.
-				foreach (System.Threading.Thread x in ConversionUtilities.Utility.Instance().ThreadPool)
+				// aborted. A copy is walked, as each aborted worker removes itself from the pool.
+				foreach (System.Threading.Thread x in ConversionUtilities.Utility.Instance().ThreadPool.ToArray())
 				{
 					try
 					{

@@ -356,9 +356,9 @@ namespace ConversionUtilities
                     ThreadPool.Remove(Thread.CurrentThread);
                 }
                 // DomainFinish fires for failed domains as well as finished ones. It is skipped
-                // only when the transfer info could not be read. The event is raised without a
-                // null check, so a handler must be attached before any transfer starts.
-                if (info != null)
+                // when the transfer info could not be read, and when no handler is attached, as
+                // after the wizard's Stop.
+                if (info != null && DomainFinish != null)
                 {
                     DomainFinish(new DomainFinishEventArgs(info.Domain.Name));
                 }

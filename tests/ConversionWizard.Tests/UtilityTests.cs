@@ -182,6 +182,28 @@ namespace ConversionWizard.Tests
         }
 
         [Fact]
+        public void DomainEndsWithoutDomainFinishHandlerAsAfterStop()
+        {
+            using (SourceServer s = new SourceServer())
+            {
+                s.AddDomain("stopped.com", "$virtual1");
+                s.AddUser("stopped.com", "amy", "pw", "Amy", 0);
+                string[] errors;
+                Domain d = U.GetDomain("stopped.com", out errors, IPAddress.Loopback, false, false);
+                // the worker as TransferDomain_MultiThreaded starts it, with its exception kept here
+                Exception thrown = null;
+                Thread thr = new Thread(() => { try { U.TransferThread(); } catch (Exception ex) { thrown = ex; } });
+                thr.Name = "no-handler";
+                U.ThreadInfo[thr.Name] = new DomainTransferInfo(EmptyDomainList(s.Folder), @"Domains\stopped.com", d, s.Folder["Domains/stopped.com"]);
+                lock (U.ThreadPoolLockObj) { U.ThreadPool.Add(thr); }
+                thr.Start();
+                Assert.True(thr.Join(30000));
+                Assert.Null(thrown);
+                Assert.DoesNotContain(thr, U.ThreadPool.Cast<Thread>());
+            }
+        }
+
+        [Fact]
         public void DomainListLineReplacedAndAliasNotDoubledOnSecondRun()
         {
             using (TempFolder t = new TempFolder())
