@@ -54,7 +54,6 @@ namespace EvbeDex.Converters.Common
                     fileBinaryWriter.Write(subscribedList[index].Replace("/", "\\"));
                 }
             }
-            catch { }
             finally
             {
                 if (fileBinaryWriter != null)

@@ -47,9 +47,9 @@ namespace EvbeDex.Converters.Common
 				if(this.isHeaderWritten)
 					return;
 
-				// OpenOrCreate does not truncate, so a longer file left from an earlier run keeps
-				// its tail after the new header.
-				using(StreamWriter writer = new StreamWriter(new FileStream(this.filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)))
+				// Create truncates, so no tail of a longer file from an earlier run is left after
+				// the new header.
+				using(StreamWriter writer = new StreamWriter(new FileStream(this.filePath, FileMode.Create, FileAccess.Write, FileShare.Read)))
 				{
 					writer.WriteLine("<?xml version=\"1.0\"?>");
 					writer.WriteLine("<AddressesDataSet>");

@@ -40,7 +40,7 @@ namespace EvbeDex.Converters.Common
 				if(this.isHeaderWritten)
 					return;
 				
-				using(StreamWriter writer = new StreamWriter(new FileStream(this.filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)))
+				using(StreamWriter writer = new StreamWriter(new FileStream(this.filePath, FileMode.Create, FileAccess.Write, FileShare.Read)))
 				{
 					// The header carries the AliasDataSet namespace so the import can read the
 					// file as that data set.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 
 namespace EvbeDex.Converters.Common
@@ -37,7 +38,10 @@ namespace EvbeDex.Converters.Common
                     }
                 }
             }
-            catch { }
+            // a missing file lists no domains; a file that cannot be read through is an error,
+            // not a shorter list
+            catch (FileNotFoundException) { }
+            catch (DirectoryNotFoundException) { }
 
             return domainList.ToArray();
         }

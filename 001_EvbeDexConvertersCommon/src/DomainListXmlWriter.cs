@@ -14,8 +14,8 @@ namespace EvbeDex.Converters.Common
 		private bool rewrite = false;
 		private string filePath = "";
 		/// <summary>
-		/// Stored but never read here; the constructor always rewrites the file whatever this
-		/// holds.
+		/// When set, the entries already in the file are not loaded, so the rewrite starts it
+		/// afresh.
 		/// </summary>
 		private bool overwrite = true;
 		private object writeLockObj = new object();
@@ -30,9 +30,10 @@ namespace EvbeDex.Converters.Common
 			this.overwrite = overwrite;
 			this.filePath = filePath;
 
-			// Existing entries are read first so the rewrite below keeps them; a missing or
-			// unreadable file just gives empty tables.
-			this.LoadCurrentDomains();
+			// Unless overwriting, existing entries are read first so the rewrite below keeps them;
+			// a missing file just gives empty tables.
+			if(!this.overwrite)
+				this.LoadCurrentDomains();
 			this.Rewrite();
 		}
 
@@ -64,9 +65,10 @@ namespace EvbeDex.Converters.Common
 					}
 				}
 			}
-			catch
+			catch(FileNotFoundException)
 			{
-				//ignored
+				// a missing file has no entries; any other read error is thrown before the
+				// rewrite can drop the entries that were not read
 			}
 		}
 
@@ -146,8 +148,9 @@ namespace EvbeDex.Converters.Common
 		public void AddDomain(string domainName, string domainPath)
 		{
 			domainName = domainName.Trim().ToLower();
-			// Only the table is guarded here; rewrite is a shared flag read outside this lock.
-			lock(this.domainHash.SyncRoot)
+			// One lock guards the table, the rewrite flag and the file, so an entry is never
+			// written by a rewrite and an append both, nor a table walked while it changes.
+			lock(this.writeLockObj)
 			{
 				if(this.domainHash.Contains(domainName))
 				{
@@ -160,15 +163,12 @@ namespace EvbeDex.Converters.Common
 				{
 					this.domainHash.Add(domainName, domainPath);
 				}
-			}
 
-			if(this.rewrite)
-			{
-				this.Rewrite();
-			}
-			else
-			{
-				lock(this.writeLockObj)
+				if(this.rewrite)
+				{
+					this.Rewrite();
+				}
+				else
 				{
 					using(StreamWriter writer = new StreamWriter(File.OpenWrite(this.filePath)))
 					{
@@ -192,7 +192,7 @@ namespace EvbeDex.Converters.Common
 			// Aliases use the same cleaned key as domains; the target domain name is kept as
 			// given.
 			domainAliasName = domainAliasName.Trim().ToLower();
-			lock(this.domainAliasHash.SyncRoot)
+			lock(this.writeLockObj)
 			{
 				if(this.domainAliasHash.Contains(domainAliasName))
 				{
@@ -203,15 +203,12 @@ namespace EvbeDex.Converters.Common
 				{
 					this.domainAliasHash.Add(domainAliasName, domainName);
 				}
-			}
 
-			if(this.rewrite == true)
-			{
-				this.Rewrite();
-			}
-			else
-			{
-				lock(this.writeLockObj)
+				if(this.rewrite == true)
+				{
+					this.Rewrite();
+				}
+				else
 				{
 					using (StreamWriter writer = new StreamWriter(File.OpenWrite(filePath)))
 					{

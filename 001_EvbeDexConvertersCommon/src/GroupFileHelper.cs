@@ -72,7 +72,30 @@ namespace EvbeDex.Converters.Common
             
             this.filePath = Path.Combine(directory, fileName);
             _logger = logger;
-            
+
+            // A file already written for this day keeps its blocks: the next slot is the first
+            // free one (offset 0) in the last block of its chain, whose link is 0.
+            if (File.Exists(this.filePath) && new FileInfo(this.filePath).Length > 0)
+            {
+                using (BinaryReader br = new BinaryReader(File.OpenRead(this.filePath)))
+                {
+                    while (true)
+                    {
+                        br.BaseStream.Seek(this.currentBlockOffset + 1200, SeekOrigin.Begin);
+                        long link = br.ReadInt64();
+                        if (link == 0)
+                            break;
+                        this.currentBlockOffset = link;
+                    }
+
+                    for (; this.nextBlockIndex < 100; this.nextBlockIndex++)
+                    {
+                        br.BaseStream.Seek(this.currentBlockOffset + this.nextBlockIndex * 12 + 4, SeekOrigin.Begin);
+                        if (br.ReadInt64() == 0)
+                            break;
+                    }
+                }
+            }
         }
 
 
@@ -265,10 +288,8 @@ namespace EvbeDex.Converters.Common
 
             using (BinaryWriter bw = new BinaryWriter(File.OpenWrite(this.filePath)))
             {
-                // The first call on an empty items list writes the initial block. Items are
-                // recorded only after a message is added, so this check is still true for the
-                // first message.
-                if (this.items.Length == 0)
+                // Only an empty file gets the initial block; one written before keeps its blocks.
+                if (bw.BaseStream.Length == 0)
                 {
                     StartNewBlock(bw);
                 }
@@ -301,7 +322,7 @@ namespace EvbeDex.Converters.Common
             // start.
             long headerItemIndex = currentBlockOffset + (nextBlockIndex * 12);
 
-            if (this.items.Length == 0)
+            if (bw.BaseStream.Length == 0)
             {
                 StartNewBlock(bw);
             }

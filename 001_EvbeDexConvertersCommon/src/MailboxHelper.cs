@@ -190,14 +190,10 @@ namespace EvbeDex.Converters.Common
                     binaryWriter.Write(folderInfo.messages[index].uid);
                     binaryWriter.Write(folderInfo.messages[index].size);
                     // Dates are stored as local-time FILETIME values. Dates before 1601 throw
-                    // here, and that error is swallowed below.
+                    // here, and that error reaches the caller.
                     binaryWriter.Write(folderInfo.messages[index].internalDate.ToFileTime());
                     binaryWriter.Write(folderInfo.messages[index].flags.FullValue);
                 }
-            }
-            catch
-            {
-
             }
             finally
             {
@@ -238,8 +234,9 @@ namespace EvbeDex.Converters.Common
                     List<MailMessageInfo> messageList = new List<MailMessageInfo>();
 
                     // Records are read until the end of the file rather than by the stored count,
-                    // so msgCount is not enforced.
-                    while (br.PeekChar() != -1)
+                    // so msgCount is not enforced. The end is found by position, as record bytes
+                    // need not decode as text.
+                    while (br.BaseStream.Position < br.BaseStream.Length)
                     {
                         msg = new MailMessageInfo();
 

@@ -85,6 +85,9 @@ namespace EvbeDex.Converters.Common
             }
 
             bytesRead = br.Read(buffer, 0, bytesToRead);
+            // The next line starts at the new buffer's first byte, and there is input again.
+            this.bufferIndex = 0;
+            this.eof = false;
 
             this.lineStartPosition = this.filePosition = (int)seekPos;
         }
@@ -129,6 +132,8 @@ namespace EvbeDex.Converters.Common
                     {
                         sb.Length = 0;
                         this.lineLength = 0;
+                        // the dropped line is consumed, so the next call starts after it
+                        this.bufferIndex = a + 1;
 
                         return false;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using EvbeDex.Converters.Common;
 using Xunit;
@@ -108,6 +109,9 @@ namespace ConversionWizard.Tests
                 Assert.Equal(2, doc.SelectNodes("/AddressesDataSet/Address").Count);
                 Assert.Equal("alias", doc.SelectSingleNode("//Address[@name='sales']/@type").Value);
 
+                // a longer file from an earlier run leaves nothing behind
+                Directory.CreateDirectory(t["b"]);
+                File.Copy(Path.Combine(t["a"], "accountList.xml"), Path.Combine(t["b"], "accountList.xml"));
                 AccountListXmlWriter empty = new AccountListXmlWriter(t["b"]);
                 empty.Close();
                 doc.Load(Path.Combine(t["b"], "accountList.xml"));
@@ -131,6 +135,8 @@ namespace ConversionWizard.Tests
                 doc.LoadXml(text);
                 Assert.Equal(2, doc.DocumentElement.ChildNodes.Count);
 
+                Directory.CreateDirectory(t["b"]);
+                File.WriteAllText(Path.Combine(t["b"], "aliasList.xml"), text);
                 AliasListXmlWriter empty = new AliasListXmlWriter(t["b"]);
                 empty.Close();
                 doc.Load(Path.Combine(t["b"], "aliasList.xml"));
@@ -148,7 +154,7 @@ namespace ConversionWizard.Tests
             {
                 string file = t["domainList.xml"];
                 File.WriteAllText(file, "<?xml version=\"1.0\"?>\n<DomainList>\n<Domain name=\"old.com\" directory=\"d\\old.com\" />\n</DomainList>");
-                DomainListXmlWriter w = new DomainListXmlWriter(file, true);
+                DomainListXmlWriter w = new DomainListXmlWriter(file, false);
                 w.AddDomain("New.com", "d\\new.com");
                 w.AddDomainAlias("alias.com", "new.com");
                 Assert.EndsWith("</DomainList>", File.ReadAllText(file));
@@ -164,6 +170,48 @@ namespace ConversionWizard.Tests
                 Assert.Equal(1, doc.SelectNodes("//Domain[@name='old.com']").Count);
                 Assert.Equal("e\\old.com", doc.SelectSingleNode("//Domain[@name='old.com']/@directory").Value);
                 Assert.Equal(3, doc.DocumentElement.ChildNodes.Count);
+            }
+        }
+
+        [Fact]
+        public void WriterLeavesABrokenFileAndStartsAfreshWhenOverwriting()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                string file = t["domainList.xml"];
+                string broken = "<DomainList>\n<Domain name=\"a.com\" directory=\"a\" />\n<Domain name=\"b.com\" directory=\"b\" </DomainList>";
+                File.WriteAllText(file, broken);
+                Assert.Throws<XmlException>(() => new DomainListXmlWriter(file, false));
+                Assert.Equal(broken, File.ReadAllText(file));
+
+                new DomainListXmlWriter(file, true).AddDomain("c.com", "c");
+                XmlDocument doc = new XmlDocument();
+                doc.Load(file);
+                Assert.Equal(1, doc.DocumentElement.ChildNodes.Count);
+                Assert.NotNull(doc.SelectSingleNode("//Domain[@name='c.com']"));
+            }
+        }
+
+        [Fact]
+        public void WriterTakesDomainsFromTwoThreads()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                DomainListXmlWriter w = new DomainListXmlWriter(t["domainList.xml"], true);
+                for (int i = 0; i < 200; i++)
+                    w.AddDomain("old" + i + ".com", "o");
+                Exception thrown = null;
+                Thread changer = new Thread(() => { try { for (int i = 0; i < 200; i++) w.AddDomain("old0.com", "s" + i); } catch (Exception ex) { thrown = ex; } });
+                changer.Start();
+                // new domains are added for as long as the other thread changes one
+                int added = 0;
+                while (changer.IsAlive)
+                    w.AddDomain("d" + added++ + ".com", "d");
+                Assert.Null(thrown);
+                XmlDocument doc = new XmlDocument();
+                doc.Load(t["domainList.xml"]);
+                Assert.Equal(200 + added, doc.SelectNodes("//Domain").Count);
+                Assert.Equal("s199", doc.SelectSingleNode("//Domain[@name='old0.com']/@directory").Value);
             }
         }
 
@@ -217,6 +265,19 @@ namespace ConversionWizard.Tests
                     Assert.Equal(1208L + new FileInfo(t["m1.eml"]).Length, SlotOffset(br, 0, 1));
                 }
                 Assert.EndsWith("body one\r\nSubject: two\r\n\r\nbody two\r\n", File.ReadAllText(grp));
+
+                // a new writer for the same day goes on after the slots already written
+                long end = new FileInfo(grp).Length;
+                new GroupFileWriter(t.Path, day, null).Add(t["m1.eml"], 11, false);
+                using (BinaryReader br = new BinaryReader(File.OpenRead(grp)))
+                {
+                    Assert.Equal(7u, SlotUid(br, 0, 0));
+                    Assert.Equal(1208L, SlotOffset(br, 0, 0));
+                    Assert.Equal(11u, SlotUid(br, 0, 2));
+                    Assert.Equal(end, SlotOffset(br, 0, 2));
+                    br.BaseStream.Seek(1200, SeekOrigin.Begin);
+                    Assert.Equal(0L, br.ReadInt64());
+                }
             }
         }
 
@@ -311,6 +372,9 @@ namespace ConversionWizard.Tests
                 Assert.Equal(date, back.messages[1].internalDate);
                 Assert.Equal(10u, back.messages[1].flags.FullValue);
                 Assert.Equal(1u, back.messages[0].flags.FullValue);
+
+                fi.messages[0].internalDate = new DateTime(1500, 1, 1);
+                Assert.Throws<ArgumentOutOfRangeException>(() => MailboxHelper.Serialize(t.Path, fi));
             }
         }
 
@@ -332,6 +396,7 @@ namespace ConversionWizard.Tests
                     Assert.Equal("Inbox\\Work", br.ReadString());
                     Assert.Equal(br.BaseStream.Length, br.BaseStream.Position);
                 }
+                Assert.Throws<DirectoryNotFoundException>(() => AccountHelper.Serialize(t["missing"], new MailboxInfo[0], new string[0]));
             }
         }
     }
@@ -357,6 +422,11 @@ namespace ConversionWizard.Tests
             Assert.True(f.ReadLine(out line));
             Assert.Equal("last", line);
             Assert.False(f.ReadLine(out line));
+
+            f.Seek(4);
+            Assert.True(f.ReadLine(out line));
+            Assert.Equal("cd\n", line);
+            Assert.Equal(7, f.FilePosition);
         }
 
         [Fact]
