@@ -12,14 +12,12 @@ namespace ConversionUtilities
 		{
 			StreamWriter sw = null;
 
-			// any open or write error is swallowed, so a failed write leaves no sign to the caller
+			// an open or write error reaches the caller, which logs the file as not written
 			try
 			{
 				sw = new StreamWriter(path, false);
 				sw.Write(contents);
 			}
-			catch
-			{}
 			finally
 			{
 				if (sw != null)

@@ -680,9 +680,10 @@ namespace ConversionUtilities
                 lock (DomainList_Xml_LockObj)
                 {
                     bool ReadSuccessful = false;
-                    // The read is retried once a second for as long as it takes, while the file is
-                    // held by another writer or reader. It only continues once the open succeeds.
-                    while (true)
+                    // The read is retried once a second for up to a minute, while the file is held
+                    // by another writer or reader; a file that stays missing or unreadable is
+                    // logged as a failure.
+                    for (int tries = 0; tries < 60; tries++)
                     {
                         try
                         {
@@ -756,10 +757,10 @@ namespace ConversionUtilities
                 lock (DomainList_Xml_LockObj)
                 {
                     bool result = false;
-                    // The write is retried once a second until WriteDomainToDomainListXML reports
-                    // success, so a file locked by something else delays the thread instead of
-                    // losing the update.
-                    while (true)
+                    // The write is retried once a second, for up to a minute, until
+                    // WriteDomainToDomainListXML reports success, so a file locked by something
+                    // else delays the thread instead of losing the update.
+                    for (int tries = 0; tries < 60; tries++)
                     {
                         if (this.WriteDomainToDomainListXML(FullFileName, newXml.ToString()))
                         {
@@ -775,8 +776,10 @@ namespace ConversionUtilities
         }
         public void RemoveAliasFromDomainListXML(string FullFileName, string AliasName)
         {
-            string data = "";
-            while (true)
+            // Both the read and the write are retried for up to a minute; a file that cannot be
+            // read is left as it is.
+            string data = null;
+            for (int tries = 0; tries < 300; tries++)
             {
                 try
                 {
@@ -790,6 +793,8 @@ namespace ConversionUtilities
                 }
                 System.Threading.Thread.Sleep(200);
             }
+            if (data == null)
+                return;
             // Regex metacharacters in the alias name are escaped by hand so the name is matched
             // literally inside the pattern below. Backslash is replaced first; if it came later,
             // it would double the backslashes added by the other replacements. For example,
@@ -802,7 +807,7 @@ namespace ConversionUtilities
             // it points to.
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"<DomainAlias\s+name=""\s*" + aName + @"\s*""\s+domain=""[^""]*""\s*(/>|>\s*<\/DomainAlias>)\s*", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
             data = r.Replace(data, "");
-            while (true)
+            for (int tries = 0; tries < 300; tries++)
             {
                 try
                 {
@@ -834,7 +839,7 @@ namespace ConversionUtilities
                     // own loop.
                     RemoveAliasFromDomainListXML(FullFileName, AliasName);
                     bool ReadSuccessful = false;
-                    while (true)
+                    for (int tries = 0; tries < 60; tries++)
                     {
                         try
                         {
@@ -889,7 +894,7 @@ namespace ConversionUtilities
                 lock (DomainList_Xml_LockObj)
                 {
                     bool result = false;
-                    while (true)
+                    for (int tries = 0; tries < 60; tries++)
                     {
                         if (this.WriteDomainToDomainListXML(FullFileName, newXml.ToString()))
                         {
@@ -1714,6 +1719,7 @@ namespace ConversionUtilities
                     }
                     catch (Exception ex1)
                     {
+                        odbcCon.Close();
                         Log("Failed to get ODBC username list for " + domainName + "\r\nConnection String: \"" + odbcCon.ConnectionString + "\"\r\nCommand: \"" + odbcCmd.CommandText + "\"\r\n" + ex1.ToString());
                         throw new Exception("Failed to convert " + domainName);
                     }
@@ -1756,6 +1762,7 @@ namespace ConversionUtilities
                         }
                         catch (Exception ex)
                         {
+                            odbcCon.Close();
                             Log("Failed to get ODBC data for username: " + odbUser + " in domain: " + domainName + "\r\nConnection String: \"" + odbcCon.ConnectionString + "\"\r\nCommand: \"" + odbcCmd.CommandText + "\"\r\n" + ex.ToString());
                             throw new Exception("Failed to convert " + domainName);
                         }
@@ -1930,9 +1937,9 @@ namespace ConversionUtilities
                                     mb.ForwardingOptionDeleteOnForward = false;
                                 }
 
-                                mb.ForwardingAddresses = inf.Split(',');
-                                // Split always returns at least one element, so an empty line
-                                // gives one empty address.
+                                // Empty entries are dropped, so a blank line gives no address,
+                                // and neither forwarding nor delete-on-forward is set.
+                                mb.ForwardingAddresses = inf.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (mb.ForwardingAddresses.Length == 0)
                                     mb.ForwardingOptionDeleteOnForward = false;
 

@@ -277,6 +277,7 @@ namespace ConversionWizard.Tests
                 File.WriteAllText(Path.Combine(amy, "forward.ima"), ".,a@x.com,b@x.com");
                 string ben = s.AddUser("v.com", "ben", "pw", "Ben", 0);
                 File.WriteAllText(Path.Combine(ben, "main.inf"), "Gone\r\nfishing");
+                File.WriteAllText(Path.Combine(ben, "forward.ima"), "\r\nlater@x.com\r\n");
 
                 string[] errors;
                 Domain d = U.GetDomain("v.com", out errors, IPAddress.Loopback, false, false);
@@ -292,6 +293,17 @@ namespace ConversionWizard.Tests
                 Assert.Equal("Gone", b.AutoResponseSubject);
                 Assert.Equal("Gone\r\nfishing", b.AutoResponseBody);
                 Assert.False(b.LimitAutoResp);
+                Assert.False(b.ForwardingEnabled);
+                Assert.False(b.ForwardingOptionDeleteOnForward);
+            }
+        }
+
+        [Fact]
+        public void ListTextFileWriteFailureReachesTheCaller()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                Assert.Throws<DirectoryNotFoundException>(() => IOHelper.WriteTextFile(Path.Combine(t["missing"], "footer.txt"), "x"));
             }
         }
 
