@@ -190,10 +190,23 @@ namespace ConversionWizard.Controls
 
 		#region Events
 		/// <summary>
-		/// Raised through Utility.DomainFinish once per transferred domain.
+		/// Raised through Utility.DomainFinish once per transferred domain, on the worker's
+		/// thread; the count and the controls are updated on the page's own thread.
 		/// </summary>
 		private void DomainFinished(ConversionUtilities.DomainFinishEventArgs e)
 		{
+			if (this.InvokeRequired)
+			{
+				try
+				{
+					this.BeginInvoke(new ConversionUtilities.DomainFinishEventHandler(DomainFinished), new object[] { e });
+				}
+				catch (InvalidOperationException)
+				{
+					// the wizard was closed while the run went on: no page is left to update
+				}
+				return;
+			}
 			finished++;
 			try
 			{
@@ -304,8 +317,15 @@ namespace ConversionWizard.Controls
 				Log("FATAL EXCEPTION!!!\r\n" + ex.ToString());
 			}
 
-			// Runs after success and after a fatal error alike.
-			StopButton.Enabled = false;
+			// Runs after success and after a fatal error alike, on the page's own thread.
+			try
+			{
+				this.BeginInvoke(new MethodInvoker(delegate { StopButton.Enabled = false; }));
+			}
+			catch (InvalidOperationException)
+			{
+				// the wizard was closed while the run went on
+			}
 		}
 	
 		private void SetButtonsToDone()
@@ -349,8 +369,14 @@ namespace ConversionWizard.Controls
 				}
 				
 				// Workers are aborted one by one; failures are ignored so the rest still get
-				// aborted. A copy is walked, as each aborted worker removes itself from the pool.
-				foreach (System.Threading.Thread x in ConversionUtilities.Utility.Instance().ThreadPool.ToArray())
+				// aborted. A copy taken under the pool's lock is walked, as each aborted worker
+				// removes itself from the pool.
+				object[] workers;
+				lock (ConversionUtilities.Utility.Instance().ThreadPoolLockObj)
+				{
+					workers = ConversionUtilities.Utility.Instance().ThreadPool.ToArray();
+				}
+				foreach (System.Threading.Thread x in workers)
 				{
 					try
 					{

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using ConversionWizard.Controls;
 using Xunit;
@@ -59,6 +61,52 @@ namespace ConversionWizard.Tests
                 Assert.Equal("Domains", page.RelativeDomainPathName);
                 Assert.True(page.UseDefaultIP);
                 Assert.False(page.UseDB);
+            }
+        }
+
+        [Fact]
+        public void ProgressPageCountsFinishedDomainsOnItsOwnThread()
+        {
+            bool check = Control.CheckForIllegalCrossThreadCalls;
+            // a control touched from another thread throws, as under a debugger
+            Control.CheckForIllegalCrossThreadCalls = true;
+            using (SourceServer s = new SourceServer())
+            using (Form host = new Form())
+            using (Timer closer = new Timer { Interval = 100 })
+            {
+                s.AddDomain("run.com", "$virtual1");
+                File.WriteAllText(s.Folder["domainList.xml"], "<DomainList>\r\n</DomainList>\r\n");
+                Directory.CreateDirectory(s.Folder["Domains"]);
+                WizardForm form = new WizardForm();
+                form.PageChooseDomains.DoInit();
+                ((CheckedListBox)form.PageChooseDomains.Controls["lstDomains"]).SetItemChecked(0, true);
+                form.PageSmarterMailSettings.Controls["DomainListPath"].Text = s.Folder["domainList.xml"];
+                form.PageSmarterMailSettings.Controls["DomainPath"].Text = s.Folder["Domains"];
+                form.PageSmarterMailSettings.Controls["RelativeDomainPath"].Text = "Domains";
+                form.PageSmarterMailSettings.Controls["lstDefaultIP"].Text = "127.0.0.1";
+                Assert.True(form.PageSmarterMailSettings.DoValidate());
+                ((CheckBox)form.PageAboutToStart.Controls["chkTestMode"]).Checked = true;
+
+                pProgress page = new pProgress { parentForm = form };
+                host.Controls.Add(page);
+                host.Show();
+                // the end-of-run message is closed as it shows
+                closer.Tick += (o, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) if (f != host) f.Close(); };
+                closer.Start();
+                try
+                {
+                    page.DoInit();
+                    Stopwatch wait = Stopwatch.StartNew();
+                    while (page.Controls["StopButton"].Enabled && wait.ElapsedMilliseconds < 30000)
+                        Application.DoEvents();
+                    Assert.False(page.Controls["StopButton"].Enabled);
+                    Assert.Equal("Finished 1 / 1 domains", page.Controls["lbl4_Status"].Text);
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = check;
+                    ConversionUtilities.Utility.Instance().DomainFinish -= page.myHandler;
+                }
             }
         }
 
