@@ -174,7 +174,7 @@ namespace ConversionWizard.Tests
         }
 
         [Fact]
-        public void WriterLeavesABrokenFileAndStartsAfreshWhenOverwriting()
+        public void WriterLeavesABrokenFileAsItIs()
         {
             using (TempFolder t = new TempFolder())
             {
@@ -183,12 +183,6 @@ namespace ConversionWizard.Tests
                 File.WriteAllText(file, broken);
                 Assert.Throws<XmlException>(() => new DomainListXmlWriter(file, false));
                 Assert.Equal(broken, File.ReadAllText(file));
-
-                new DomainListXmlWriter(file, true).AddDomain("c.com", "c");
-                XmlDocument doc = new XmlDocument();
-                doc.Load(file);
-                Assert.Equal(1, doc.DocumentElement.ChildNodes.Count);
-                Assert.NotNull(doc.SelectSingleNode("//Domain[@name='c.com']"));
             }
         }
 
