@@ -12,6 +12,6 @@ trap '"$here/stubs/odbc/pg-stop.sh" "$pg"; rm -rf "$pg"' EXIT
 eval "$(stubs/odbc/pg-start.sh "$pg")"
 stubs/imail/make-sample.sh sample
 export MONO_REGISTRY_PATH="$PWD/sample/registry"
-wizard="$PWD/002_ConversionWizardControls/bin/Release/net48/ConversionWizard.exe"
+wizard="$PWD/src/ConversionWizard/bin/Release/net48/ConversionWizard.exe"
 cd sample
 if [ -n "${DISPLAY:-}" ]; then mono "$wizard"; else xvfb-run -a mono "$wizard"; fi
