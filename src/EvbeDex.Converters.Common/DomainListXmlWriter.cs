@@ -126,10 +126,10 @@ namespace EvbeDex.Converters.Common
 					writer.WriteLine("<DomainList>");
 
 					foreach(string domainName in this.domainHash.Keys)
-						writer.WriteLine("<Domain name=\"{0}\" directory=\"{1}\" />", domainName, (string)this.domainHash[domainName]);
+						writer.WriteLine("<Domain name=\"{0}\" directory=\"{1}\" />", domainName, this.domainHash[domainName]);
 
 					foreach(string domainAliasName in this.domainAliasHash.Keys)
-						writer.WriteLine("<DomainAlias name=\"{0}\" domain=\"{1}\"></DomainAlias>", domainAliasName, (string)this.domainAliasHash[domainAliasName]);
+						writer.WriteLine("<DomainAlias name=\"{0}\" domain=\"{1}\"></DomainAlias>", domainAliasName, this.domainAliasHash[domainAliasName]);
 
 					// Write, not WriteLine: the appends rely on the file ending in exactly the 13
 					// characters of this tag.

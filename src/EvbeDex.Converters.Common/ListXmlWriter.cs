@@ -53,7 +53,7 @@ namespace EvbeDex.Converters.Common
         {
             if (this.isClosed)
             {
-                throw new Exception("Can't write list options to list.xml.  The file has already been closed."); ;
+                throw new Exception("Can't write list options to list.xml.  The file has already been closed.");
             }
 
             if (!this.isHeaderWritten)
@@ -81,7 +81,7 @@ namespace EvbeDex.Converters.Common
                 sw.WriteLine(string.Format("<subject>{0}</subject>", SecurityElement.Escape(listOptions.subject)));
                 sw.WriteLine(string.Format("<useHeader>{0}</useHeader>", listOptions.useHeader));
                 sw.WriteLine(string.Format("<useTrailer>{0}</useTrailer>", listOptions.useTrailer));
-                sw.WriteLine(string.Format("</ListOptions>"));
+                sw.WriteLine("</ListOptions>");
             }
         }
 
@@ -89,7 +89,7 @@ namespace EvbeDex.Converters.Common
         {
             if (this.isClosed)
             {
-                throw new Exception("Can't write list digest options to list.xml.  The file has already been closed."); ;
+                throw new Exception("Can't write list digest options to list.xml.  The file has already been closed.");
             }
 
             if (!this.isHeaderWritten)
@@ -108,7 +108,7 @@ namespace EvbeDex.Converters.Common
                 sw.WriteLine(string.Format("<useTrailer>{0}</useTrailer>", digestOptions.useTrailer));
                 sw.WriteLine(string.Format("<sendTriggerType>{0}</sendTriggerType>", digestOptions.sendTriggerType.ToString()));
                 sw.WriteLine(string.Format("<sendTriggerSize>{0}</sendTriggerSize>", digestOptions.sendTriggerSize));
-                sw.WriteLine(string.Format("</DigestOptions>"));
+                sw.WriteLine("</DigestOptions>");
             }
         }
 
@@ -116,7 +116,7 @@ namespace EvbeDex.Converters.Common
         {
             if (this.isClosed)
             {
-                throw new Exception("Can't write poster list to list.xml.  The file has already been closed."); ;
+                throw new Exception("Can't write poster list to list.xml.  The file has already been closed.");
             }
 
             if (!this.isHeaderWritten)
@@ -141,7 +141,7 @@ namespace EvbeDex.Converters.Common
         {
             if (this.isClosed)
             {
-                throw new Exception("Can't write kill list to list.xml.  The file has already been closed."); ;
+                throw new Exception("Can't write kill list to list.xml.  The file has already been closed.");
             }
 
             if (!this.isHeaderWritten)

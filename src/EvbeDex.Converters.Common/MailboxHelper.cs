@@ -155,10 +155,8 @@ namespace EvbeDex.Converters.Common
         public static void Serialize(string path, FolderInfo folderInfo)
         {
             string filePath = Path.Combine(path, "mailbox.cfg");
-            Stream tempStream = null;
+            Stream mailboxStream = null;
             BinaryWriter binaryWriter = null;
-
-            DateTime startDate = DateTime.Now;
 
             // Sorting happens in place, so the caller's array is reordered too.
             Array.Sort(folderInfo.messages);
@@ -170,8 +168,8 @@ namespace EvbeDex.Converters.Common
                     File.Delete(filePath);
                 }
 
-                tempStream = new BufferedStream(new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None));
-                binaryWriter = new BinaryWriter(tempStream, Encoding.Default);
+                mailboxStream = new BufferedStream(new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None));
+                binaryWriter = new BinaryWriter(mailboxStream, Encoding.Default);
 
                 binaryWriter.Write(1098820046022180099);
 
@@ -202,9 +200,9 @@ namespace EvbeDex.Converters.Common
                     binaryWriter.Close();
                 }
 
-                if (tempStream != null)
+                if (mailboxStream != null)
                 {
-                    tempStream.Close();
+                    mailboxStream.Close();
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace EvbeDex.Converters.Common
         private byte[] buffer = new byte[500];
         private int bytesRead = 0;
         private BinaryReader br = null;
-        private int newLine = (byte)'\n';
+        private int newLine = '\n';
         private int lineStartPosition = 0;
         private int filePosition = 0;
         private int lineNumber = 0;
@@ -29,7 +29,7 @@ namespace EvbeDex.Converters.Common
         /// <summary>
         /// Lines of 2 MB or more are dropped and reported as a failed read.
         /// </summary>
-        private const int maxLineLenth = (1024 * 1024) * 2;
+        private const int maxLineLength = (1024 * 1024) * 2;
 
         public int FilePosition
         {
@@ -124,7 +124,7 @@ namespace EvbeDex.Converters.Common
                     this.lineNumber++;
 
 
-                    if (this.lineLength < MessageLineFeeder.maxLineLenth)
+                    if (this.lineLength < MessageLineFeeder.maxLineLength)
                     {
                         sb.Append(Encoding.Default.GetString(this.buffer, this.bufferIndex, tempLineLength));
                     }
@@ -149,7 +149,7 @@ namespace EvbeDex.Converters.Common
             this.lineLength += tempLineLength;
             this.filePosition += tempLineLength;
 
-            if (this.lineLength < MessageLineFeeder.maxLineLenth)
+            if (this.lineLength < MessageLineFeeder.maxLineLength)
             {
                 sb.Append(Encoding.Default.GetString(this.buffer, this.bufferIndex, tempLineLength));
             }

@@ -35,7 +35,7 @@ namespace EvbeDex.Converters.Common
                 sw.WriteLine(string.Format("\t\t<maxSize>{0}</maxSize>", sizeLimit));
                 sw.WriteLine(string.Format("\t\t<showListMenu>{0}</showListMenu>", showListMenu.ToString().ToLower()));
                 // Always asks for all users to be reloaded.
-                sw.WriteLine(string.Format("\t\t<reloadAllUsers>true</reloadAllUsers>"));
+                sw.WriteLine("\t\t<reloadAllUsers>true</reloadAllUsers>");
                 sw.WriteLine("\t</DomainConfig>");
                 sw.WriteLine("</DomainConfigDataSet>");
             }
@@ -48,7 +48,7 @@ namespace EvbeDex.Converters.Common
         public static void WriteUserConfigXml(string directory, string userName, string password, string firstName, string lastName, string securityLevel, bool deleteMailOnForward, string forwardAddress, bool useAutoResponse, string autoResponderSubject, string autoResponderBody, int sizeLimit)
         {
             string configFilePath = Path.Combine(directory, "userConfig.xml");
-            string tempStr = "";
+            string encodedPassword = "";
 
             if (!System.IO.Directory.Exists(directory))
             {
@@ -61,11 +61,11 @@ namespace EvbeDex.Converters.Common
             {
                 // The password is stored base64-encoded in the system default code page. An
                 // encoding failure just omits importPassword.
-                tempStr = Convert.ToBase64String(Encoding.Default.GetBytes(password));
+                encodedPassword = Convert.ToBase64String(Encoding.Default.GetBytes(password));
             }
             catch
             {
-                tempStr = "";
+                encodedPassword = "";
             }
 
             using (StreamWriter sw = new StreamWriter(new FileStream(configFilePath, FileMode.Create, FileAccess.Write, FileShare.Read)))
@@ -77,9 +77,9 @@ namespace EvbeDex.Converters.Common
                 sw.WriteLine(string.Format("\t\t<lastName>{0}</lastName>", SecurityElement.Escape(lastName)));
                 sw.WriteLine(string.Format("\t\t<userName>{0}</userName>", SecurityElement.Escape(userName)));
 
-                if (tempStr.Length > 0)
+                if (encodedPassword.Length > 0)
                 {
-                    sw.WriteLine(string.Format("\t\t<importPassword>{0}</importPassword>", tempStr));
+                    sw.WriteLine(string.Format("\t\t<importPassword>{0}</importPassword>", encodedPassword));
                 }
                 
                 sw.WriteLine(string.Format("\t\t<securityLevel>{0}</securityLevel>", SecurityElement.Escape(securityLevel)));
