@@ -45,7 +45,7 @@ namespace ConversionUtilities
         public string DestinationIP = "";
 
         public object DomainListXmlLocker = new object();
-        public object DomainList_Xml_LockObj = new object();
+        public object DomainListFileLockObj = new object();
         public bool showContentFilteringMenu = true;
         public bool showDomainAliasMenu = true;
         public bool showListMenu = true;
@@ -99,11 +99,11 @@ namespace ConversionUtilities
         {
 
             bool blIsValid = false;
-            string mailsws = "";
+            string mailServer = "";
             string ver = "";
             if (CheckForImail())
             {
-                mailsws = "Imail";
+                mailServer = "Imail";
                 ver = this.GetImailVersion();
                 // Only version 7.13 counts as supported. GetImailVersion always returns "7.13", so
                 // this reduces to whether the IMail registry key exists.
@@ -111,7 +111,7 @@ namespace ConversionUtilities
                     blIsValid = true;
             }
             if (blIsValid)
-                return new VersionInfo(mailsws, ver);
+                return new VersionInfo(mailServer, ver);
             else
                 return new VersionInfo();
         }
@@ -139,8 +139,8 @@ namespace ConversionUtilities
 		public void StopSmarterMailService(string serverName, string adminUserName, string adminPassword)
 		{
 			// This is the WMI namespace on the named machine.
-			string ServerName = string.Concat(@"\\" + serverName + @"\root\cimv2");
-			ManagementScope ms = new ManagementScope(ServerName);
+			string scopePath = @"\\" + serverName + @"\root\cimv2";
+			ManagementScope ms = new ManagementScope(scopePath);
 			// Alternate credentials are set only when a user name is given, and it must not be
 			// null because Trim is called on it. Otherwise the current identity is used.
 			if (adminUserName.Trim().Length > 0)
@@ -155,13 +155,13 @@ namespace ConversionUtilities
 			var wqlQuery = "select name from win32_service where name='smtpd32' or name='pop3d32' or name='pserve' or name='whoisd32' or name='fingrd32' or name='syslogd' or name='iwebmsg' or name='imap4d32' or name='ildap' or name='imonitor' or name='iwebcal'";
 
 			ObjectQuery query = new ObjectQuery(wqlQuery);
-			ManagementObjectSearcher Scope = new ManagementObjectSearcher(ms, query);
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher(ms, query);
 
-			foreach (ManagementObject ServiceID in Scope.Get())
+			foreach (ManagementObject service in searcher.Get())
 			{
-				ServiceID.InvokeMethod("StopService", new object[] { });
+				service.InvokeMethod("StopService", new object[] { });
 			}
-			Scope.Dispose();
+			searcher.Dispose();
 		}
 
 
@@ -377,7 +377,7 @@ namespace ConversionUtilities
             Domain d = info.Domain;
             string destDir = info.DestDir;
 
-            int tmpMailboxCnt = 0;
+            int failedAccountCount = 0;
 
 
             string domainFullPath = destDir;
@@ -478,16 +478,16 @@ namespace ConversionUtilities
                             sr.Close();
                         }
 
-                        string usersfile = Path.Combine(ml.topDir, "Digest.lst");
-                        if (File.Exists(usersfile))
+                        string digestSubscribersPath = Path.Combine(ml.topDir, "Digest.lst");
+                        if (File.Exists(digestSubscribersPath))
                         {
 
-                            StreamWriter digestsusbcribers = new StreamWriter(GetWriteStream(listFullPath + @"\digestSubscribers.txt"));
-                            foreach (string sub in GetEmailAddresses(usersfile))
+                            StreamWriter digestSubscribers = new StreamWriter(GetWriteStream(listFullPath + @"\digestSubscribers.txt"));
+                            foreach (string sub in GetEmailAddresses(digestSubscribersPath))
                             {
-                                digestsusbcribers.WriteLine(sub);
+                                digestSubscribers.WriteLine(sub);
                             }
-                            digestsusbcribers.Close();
+                            digestSubscribers.Close();
                         }
                     }
                 }
@@ -550,16 +550,16 @@ namespace ConversionUtilities
 
                     //--------------------------------------Address Book xml file---------------------------------------------------
                     string fullXMLAddressBookPath = path + @"\addressBook.xml";
-                    StreamWriter outFile1 = new StreamWriter(GetWriteStream(fullXMLAddressBookPath));
-                    outFile1.Write(FileStringMaker.CreateAddressBook_xml_Text(mb.Contacts));
-                    outFile1.Close();
+                    StreamWriter addressBookOutFile = new StreamWriter(GetWriteStream(fullXMLAddressBookPath));
+                    addressBookOutFile.Write(FileStringMaker.CreateAddressBook_xml_Text(mb.Contacts));
+                    addressBookOutFile.Close();
 
                 }
                 catch (Exception ex)
                 {
                     LogUser(mb.Name, d.Name, ex);
-                    // tmpMailboxCnt counts failed users and aliases. It is only incremented here.
-                    tmpMailboxCnt++;
+                    // failedAccountCount counts failed users and aliases. It is only incremented here.
+                    failedAccountCount++;
                 }
 
 
@@ -587,7 +587,7 @@ namespace ConversionUtilities
                 catch (Exception ex)
                 {
                     LogUser(fwd.Name + "[alias]", d.Name, ex);
-                    tmpMailboxCnt++;
+                    failedAccountCount++;
                 }
 
             }
@@ -677,7 +677,7 @@ namespace ConversionUtilities
                 string lName = DomainName.ToLower();
                 StreamReader reader = null;
 
-                lock (DomainList_Xml_LockObj)
+                lock (DomainListFileLockObj)
                 {
                     bool ReadSuccessful = false;
                     // The read is retried once a second for up to a minute, while the file is held
@@ -754,7 +754,7 @@ namespace ConversionUtilities
                 reader.Close();
 
 
-                lock (DomainList_Xml_LockObj)
+                lock (DomainListFileLockObj)
                 {
                     bool result = false;
                     // The write is retried once a second, for up to a minute, until
@@ -831,11 +831,11 @@ namespace ConversionUtilities
                 string lName = AliasName.ToLower();
                 StreamReader reader = null;
 
-                lock (DomainList_Xml_LockObj)
+                lock (DomainListFileLockObj)
                 {
                     // Any existing entry for this alias is removed before the file is read again,
                     // so re-running a domain does not leave two copies of one alias. This call
-                    // runs while DomainList_Xml_LockObj is held, and it waits on the file in its
+                    // runs while DomainListFileLockObj is held, and it waits on the file in its
                     // own loop.
                     RemoveAliasFromDomainListXML(FullFileName, AliasName);
                     bool ReadSuccessful = false;
@@ -891,7 +891,7 @@ namespace ConversionUtilities
                 }
                 reader.Close();
 
-                lock (DomainList_Xml_LockObj)
+                lock (DomainListFileLockObj)
                 {
                     bool result = false;
                     for (int tries = 0; tries < 60; tries++)
@@ -908,17 +908,17 @@ namespace ConversionUtilities
                 }
             }
         }
-        public bool WriteDomainToDomainListXML(string fileName, string domainLine)
+        public bool WriteDomainToDomainListXML(string fileName, string domainListText)
         {
             FileStream outFile = null;
-            StreamWriter x = null;
+            StreamWriter writer = null;
             try
             {
                 // FileMode.Create truncates the whole domain list, and the rebuilt text replaces
                 // it. FileShare.Read lets other readers open it while the write is in progress.
                 outFile = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.Read);
-                x = new StreamWriter(new BufferedStream(outFile));
-                x.Write(domainLine);
+                writer = new StreamWriter(new BufferedStream(outFile));
+                writer.Write(domainListText);
             }
             catch
             {
@@ -928,8 +928,8 @@ namespace ConversionUtilities
             {
                 // Closing the StreamWriter also closes the buffered and file streams under it. The
                 // FileStream is closed directly only when the writer was never created.
-                if (x != null)
-                    x.Close();
+                if (writer != null)
+                    writer.Close();
                 else if (outFile != null)
                     outFile.Close();
             }
@@ -985,7 +985,7 @@ namespace ConversionUtilities
 
             Domain dom = null;
             RegistryKey rDom = null;
-            string odbcConnStr = "";
+            string authDatabaseDll = "";
             bool usingODBC = false;
 
             reg = Registry.LocalMachine.OpenSubKey("software\\ipswitch\\imail\\domains");
@@ -1021,7 +1021,7 @@ namespace ConversionUtilities
                     else
                     {
                         usingODBC = true;
-                        odbcConnStr = rDom.GetValue("AuthDatabaseDLL").ToString();
+                        authDatabaseDll = rDom.GetValue("AuthDatabaseDLL").ToString();
                     }
                 }
 
@@ -1076,20 +1076,19 @@ namespace ConversionUtilities
                 dom.DomainAliases.Clear();
                 try
                 {
-                    RegistryKey rabc = null;
                     // Aliases are read from the key named after the address, not after the domain
                     // key. A single string gives one alias and a multi-string gives several. A
                     // missing key or value leaves the list empty.
-                    rabc = Registry.LocalMachine.OpenSubKey("software\\ipswitch\\imail\\domains\\" + address);
-                    RegistryValueKind rvk = rabc.GetValueKind("Aliases");
+                    RegistryKey rkAddress = Registry.LocalMachine.OpenSubKey("software\\ipswitch\\imail\\domains\\" + address);
+                    RegistryValueKind rvk = rkAddress.GetValueKind("Aliases");
                     if (rvk == RegistryValueKind.String)
                     {
-                        string AliasString = (string)rabc.GetValue("Aliases", "");
+                        string AliasString = (string)rkAddress.GetValue("Aliases", "");
                         dom.DomainAliases.Add(AliasString);
                     }
                     else if (rvk == RegistryValueKind.MultiString)
                     {
-                        string[] AliasStringArray = (string[])rabc.GetValue("Aliases", new string[0]);
+                        string[] AliasStringArray = (string[])rkAddress.GetValue("Aliases", new string[0]);
                         dom.DomainAliases.AddRange(AliasStringArray);
                     }
                 }
@@ -1121,7 +1120,7 @@ namespace ConversionUtilities
                     {
                         try
                         {
-                            Hashtable TempDescriptions = new Hashtable();
+                            Hashtable listDescriptions = new Hashtable();
 
                             StreamReader sr = null;
                             try
@@ -1140,11 +1139,11 @@ namespace ConversionUtilities
                                         string[] spargs = line.Split(new char[] { ' ' }, 2);
                                         if (spargs.Length == 2)
                                         {
-                                            TempDescriptions[spargs[0].ToLower()] = spargs[1];
+                                            listDescriptions[spargs[0].ToLower()] = spargs[1];
                                         }
                                         else
                                         {
-                                            TempDescriptions[spargs[0].ToLower()] = string.Empty;
+                                            listDescriptions[spargs[0].ToLower()] = string.Empty;
                                         }
                                     }
                                 }
@@ -1204,7 +1203,7 @@ namespace ConversionUtilities
 
                                     try
                                     {
-                                        ml.description = (string)TempDescriptions[listName.ToLower()];
+                                        ml.description = (string)listDescriptions[listName.ToLower()];
                                     }
                                     catch
                                     {
@@ -1360,10 +1359,10 @@ namespace ConversionUtilities
                                     {
                                     }
 
-                                    string tmpStr = null;
+                                    string otherPeriodicity = null;
                                     try
                                     {
-                                        tmpStr = (string)rkList.GetValue("OtherPeriodicity");
+                                        otherPeriodicity = (string)rkList.GetValue("OtherPeriodicity");
                                     }
                                     catch
                                     {
@@ -1371,9 +1370,9 @@ namespace ConversionUtilities
                                     // int.Parse sits outside any inner try. A non-numeric
                                     // OtherPeriodicity value drops this list through the catch for
                                     // the whole list.
-                                    if (tmpStr != null && tmpStr.Length > 0)
+                                    if (otherPeriodicity != null && otherPeriodicity.Length > 0)
                                     {
-                                        ml.digestOptions.sendTriggerSize = int.Parse(tmpStr);
+                                        ml.digestOptions.sendTriggerSize = int.Parse(otherPeriodicity);
                                     }
 
                                     try
@@ -1476,10 +1475,10 @@ namespace ConversionUtilities
 
 
 
-                RegistryKey rkDom = reg.OpenSubKey(domName + @"\Users");
-                if (rkDom != null)
+                RegistryKey rkUsers = reg.OpenSubKey(domName + @"\Users");
+                if (rkUsers != null)
                 {
-                    foreach (string user in rkDom.GetSubKeyNames())
+                    foreach (string user in rkUsers.GetSubKeyNames())
                     {
                         // "root" is skipped only when includeRootUser is off, while "imailsrv" is
                         // always skipped. The "_aliases" subkey holds domain aliases, not a user.
@@ -1493,7 +1492,7 @@ namespace ConversionUtilities
                         {
                             try
                             {
-                                RegistryKey rkAliases = rkDom.OpenSubKey(user);
+                                RegistryKey rkAliases = rkUsers.OpenSubKey(user);
                                 foreach (string alias in rkAliases.GetValueNames())
                                 {
                                     if (alias == "postmaster")
@@ -1512,7 +1511,7 @@ namespace ConversionUtilities
                                         if (File.Exists(strVal))
                                         {
 
-                                            ArrayList tmpAdrList = new ArrayList();
+                                            ArrayList addresses = new ArrayList();
                                             StreamReader sr = null;
                                             try
                                             {
@@ -1523,9 +1522,9 @@ namespace ConversionUtilities
                                                     if (line != null && line.Length > 0)
                                                     {
                                                         if (line.IndexOf('@') != -1)
-                                                            tmpAdrList.Add(line);
+                                                            addresses.Add(line);
                                                         else
-                                                            tmpAdrList.Add(line + "@" + dom.Name);
+                                                            addresses.Add(line + "@" + dom.Name);
                                                     }
                                                 }
                                             }
@@ -1534,9 +1533,9 @@ namespace ConversionUtilities
                                                 if (sr != null)
                                                     sr.Close();
                                             }
-                                            if (tmpAdrList.Count > 0)
+                                            if (addresses.Count > 0)
                                             {
-                                                dom.AddForward(new Forward(alias, (string[])tmpAdrList.ToArray(typeof(string))));
+                                                dom.AddForward(new Forward(alias, (string[])addresses.ToArray(typeof(string))));
                                             }
                                             else
                                                 throw new Exception("There were no valid aliases in " + alias);
@@ -1577,7 +1576,7 @@ namespace ConversionUtilities
 
                         if (!usingODBC)
                         {
-                            RegistryKey rkUser = rkDom.OpenSubKey(user);
+                            RegistryKey rkUser = rkUsers.OpenSubKey(user);
                             Mailbox mb = null;
                             if (!dom.activeDirectory)
                             {
@@ -1668,7 +1667,7 @@ namespace ConversionUtilities
                     ArrayList userArrList = new ArrayList();
 
                     Regex r = new Regex(regexStr);
-                    Match m = r.Match(odbcConnStr);
+                    Match m = r.Match(authDatabaseDll);
 
                     if (m.Success == true)
                     {
@@ -1683,7 +1682,7 @@ namespace ConversionUtilities
                         // that starts with a digit gets a leading underscore, so "1host.com"
                         // becomes "_1host_com". Without any '*', the whole domain fails.
                         Regex r1 = new Regex(@"^(.*)\*(.*)");
-                        m = r1.Match(odbcConnStr);
+                        m = r1.Match(authDatabaseDll);
 
                         if (m.Success == true)
                         {
@@ -2035,29 +2034,29 @@ namespace ConversionUtilities
                                 wsPath = rkWorkgroupShare.GetValue("TopDir", "").ToString();
                             }
                         }
-                        string wsPath1 = wsPath + @"\WorkgroupShare\Data\WorkgroupShare.mdb";
+                        string wsDatabasePath = wsPath + @"\WorkgroupShare\Data\WorkgroupShare.mdb";
 
-                        workgroupShareFound = File.Exists(wsPath1);
+                        workgroupShareFound = File.Exists(wsDatabasePath);
                         if (!workgroupShareFound)
                         {
                             workgroupShareFound = File.Exists(@"C:\Program Files\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb");
                             if (workgroupShareFound)
-                                wsPath1 = @"C:\Program Files\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb";
+                                wsDatabasePath = @"C:\Program Files\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb";
                         }
                         if (!workgroupShareFound)
                         {
                             workgroupShareFound = File.Exists(@"C:\Program Files (x86)\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb");
                             if (workgroupShareFound)
-                                wsPath1 = @"C:\Program Files (x86)\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb";
+                                wsDatabasePath = @"C:\Program Files (x86)\Ipswitch\IMail\WorkgroupShare\Data\WorkgroupShare.mdb";
                         }
                         if (workgroupShareFound)
                         {
-                            string cns = "Driver={Microsoft Access Driver (*.mdb)};" + "Dbq=" + wsPath1 + ";" + "Uid=Admin;" + "Pwd=;";
+                            string connectionString = "Driver={Microsoft Access Driver (*.mdb)};" + "Dbq=" + wsDatabasePath + ";" + "Uid=Admin;" + "Pwd=;";
 
                             // Create and open a connection to the Access database.
                             using (OdbcConnection cn = new OdbcConnection())
                             {
-                                cn.ConnectionString = cns;
+                                cn.ConnectionString = connectionString;
                                 cn.Open();
                                 OdbcDataReader odbcDataReader;
 
@@ -2083,20 +2082,20 @@ namespace ConversionUtilities
                                 {
                                     while (odbcDataReader.Read())
                                     {
-                                        String address1 = string.Empty;
-                                        String name1 = string.Empty;
+                                        String contactAddress = string.Empty;
+                                        String contactName = string.Empty;
 
                                         if (!odbcDataReader.IsDBNull(0))
                                         {
-                                            address1 = odbcDataReader.GetString(0);
+                                            contactAddress = odbcDataReader.GetString(0);
                                         }
                                         if (!odbcDataReader.IsDBNull(1))
                                         {
-                                            name1 = odbcDataReader.GetString(1);
+                                            contactName = odbcDataReader.GetString(1);
                                         }
-                                        if (address1.IndexOf('@') > -1)
+                                        if (contactAddress.IndexOf('@') > -1)
                                         {
-                                            mb.Contacts.Add(new Contact(name1, address1));
+                                            mb.Contacts.Add(new Contact(contactName, contactAddress));
                                         }
                                     }
                                 }
