@@ -131,12 +131,12 @@ namespace ConversionUtilities
         }
 
 
-		public void StopSmarterMailService(string serverName)
+		public void StopIMailService(string serverName)
 		{
-			StopSmarterMailService(serverName, string.Empty, string.Empty);
+			StopIMailService(serverName, string.Empty, string.Empty);
 		}
 
-		public void StopSmarterMailService(string serverName, string adminUserName, string adminPassword)
+		public void StopIMailService(string serverName, string adminUserName, string adminPassword)
 		{
 			// This is the WMI namespace on the named machine.
 			string scopePath = @"\\" + serverName + @"\root\cimv2";

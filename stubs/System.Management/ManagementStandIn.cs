@@ -1,5 +1,5 @@
 // Stand-in for WMI (System.Management), which Mono does not implement: only what
-// Utility.StopSmarterMailService calls. The machine's services are the keys under
+// Utility.StopIMailService calls. The machine's services are the keys under
 // SYSTEM\CurrentControlSet\Services of the (Mono) registry, each with a State value
 // ("Running" or "Stopped"). A query returns one object for each service that its name='...'
 // terms name and that has a key there; StopService marks that service stopped in its key.

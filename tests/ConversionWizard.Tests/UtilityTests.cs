@@ -339,7 +339,7 @@ namespace ConversionWizard.Tests
                 foreach (string name in new[] { "smtpd32", "IMAP4D32", "unrelated" })
                     Registry.LocalMachine.CreateSubKey(services + name).SetValue("State", "Running");
 
-                U.StopSmarterMailService("localhost", "", "");
+                U.StopIMailService("localhost", "", "");
 
                 // the stand-in in the output folder, not Mono's own System.Management
                 Assert.Empty(typeof(System.Management.ManagementScope).Assembly.GetName().GetPublicKeyToken());

@@ -122,9 +122,9 @@ namespace ConversionWizard.Controls
 			{
 				try
 				{
-					// The automatic option calls StopSmarterMailService on localhost with empty
+					// The automatic option calls StopIMailService on localhost with empty
 					// credentials.
-					ConversionUtilities.Utility.Instance().StopSmarterMailService("localhost", "", "");
+					ConversionUtilities.Utility.Instance().StopIMailService("localhost", "", "");
 				}
 				catch (Exception ex)
 				{
@@ -134,7 +134,7 @@ namespace ConversionWizard.Controls
 					{
 						try
 						{
-							ConversionUtilities.Utility.Instance().StopSmarterMailService("localhost", "", "");
+							ConversionUtilities.Utility.Instance().StopIMailService("localhost", "", "");
 						}
 						catch (Exception exx)
 						{
