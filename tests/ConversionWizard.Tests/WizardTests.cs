@@ -105,7 +105,7 @@ namespace ConversionWizard.Tests
                 finally
                 {
                     Control.CheckForIllegalCrossThreadCalls = check;
-                    ConversionUtilities.Utility.Instance().DomainFinish -= page.myHandler;
+                    ConversionUtilities.Utility.Instance().DomainFinish -= page.domainFinishHandler;
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace ConversionWizard.Controls
 		/// </summary>
 		private System.Threading.Thread ConversionThread = null;
 
-		public ConversionUtilities.DomainFinishEventHandler myHandler;
+		public ConversionUtilities.DomainFinishEventHandler domainFinishHandler;
 		public bool HasAttachedFinish = false;
 		/// <summary>
 		/// Both counters are written by the worker thread and by the DomainFinish handler.
@@ -212,7 +212,7 @@ namespace ConversionWizard.Controls
 			{
 				// With total 0 the division gives NaN or infinity; the catch swallows the failed
 				// assignment. Example: 3 of 8 gives 37.
-				pbStatusBar.Value = (int)((float)finished / (float) total * (float) 100);
+				pbStatusBar.Value = (int)((float)finished / total * 100);
 			}
 			catch {}
 			lbl4_Status.Text = String.Format("Finished {0} / {1} domains", finished, total);
@@ -231,16 +231,15 @@ namespace ConversionWizard.Controls
 				// The flag stops a second subscription, which would count each domain twice.
 				if (!HasAttachedFinish) 
 				{
-					myHandler = new ConversionUtilities.DomainFinishEventHandler(DomainFinished);
-					ConversionUtilities.Utility.Instance().DomainFinish += myHandler;
+					domainFinishHandler = new ConversionUtilities.DomainFinishEventHandler(DomainFinished);
+					ConversionUtilities.Utility.Instance().DomainFinish += domainFinishHandler;
 					HasAttachedFinish = true;
 				}
 				// An empty destination IP falls back to "localhost".
 				ConversionUtilities.Utility.Instance().DestinationIP = parentForm.PageSmarterMailSettings.DestinationServerIP.Length == 0 ? "localhost" : parentForm.PageSmarterMailSettings.DestinationServerIP;
 
 				// run this puppy
-				System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(RunThread));
-				ConversionThread = t;
+				ConversionThread = new System.Threading.Thread(new System.Threading.ThreadStart(RunThread));
 				ConversionThread.Start();
 				// The timer refreshes thread list and log every 250 ms on the UI thread.
 				timer2.Start();
@@ -254,7 +253,7 @@ namespace ConversionWizard.Controls
 		{
 			try 
 			{
-				string[] scheduledTaskPassword = null;
+				string[] domainErrors = null;
 
 				// Clears the shared log so the timer shows only this run.
 				ConversionUtilities.Utility.Instance().sbLog.Length = 0;
@@ -268,7 +267,6 @@ namespace ConversionWizard.Controls
 				// domain is queued.
 				ConversionUtilities.Utility.Instance().MaxThreads = Convert.ToInt32(parentForm.PageConversionOptions.ThreadCount);
 
-				int domainIndex = 1;
 				finished = 0;
 				total = parentForm.PageChooseDomains.GetSelectedDomainNames().Length;
 
@@ -281,23 +279,22 @@ namespace ConversionWizard.Controls
 					// A failure on one domain is logged and the loop moves on to the next.
 					try 
 					{
-						ConversionUtilities.Domain tmp = ConversionUtilities.Utility.Instance().GetDomain(d, out scheduledTaskPassword, defaultIP, parentForm.PageSmarterMailSettings.UseActiveDirectory, parentForm.PageSmarterMailSettings.UseDB);
+						ConversionUtilities.Domain domain = ConversionUtilities.Utility.Instance().GetDomain(d, out domainErrors, defaultIP, parentForm.PageSmarterMailSettings.UseActiveDirectory, parentForm.PageSmarterMailSettings.UseDB);
 						if (parentForm.PageSmarterMailSettings.UseDefaultIP)
 						{
-							tmp.IP = defaultIP;
+							domain.IP = defaultIP;
 						}
 						// Queues the domain for a worker thread; completion is reported later
 						// through DomainFinish.
 						ConversionUtilities.Utility.Instance().TransferDomain_MultiThreaded(new ConversionUtilities.DomainTransferInfo(parentForm.PageSmarterMailSettings.DomainListPathName, 
-							System.IO.Path.Combine(parentForm.PageSmarterMailSettings.RelativeDomainPathName, tmp.Name),
-							tmp,
-							System.IO.Path.Combine(parentForm.PageSmarterMailSettings.DomainPathName, tmp.Name)));
+							System.IO.Path.Combine(parentForm.PageSmarterMailSettings.RelativeDomainPathName, domain.Name),
+							domain,
+							System.IO.Path.Combine(parentForm.PageSmarterMailSettings.DomainPathName, domain.Name)));
 					}
 					catch (Exception ex)
 					{
 						Log(String.Format("DOMAIN TRANSFER FAILED: {0} - {1}", d, ex.Message), ex);
 					}
-					domainIndex++;
 				}
 
 
@@ -357,7 +354,7 @@ namespace ConversionWizard.Controls
 			if (MessageBox.Show("Are you sure you want to abort this process?", "Abort Process", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
 				// Unsubscribing first keeps aborted workers from updating the counters.
-				ConversionUtilities.Utility.Instance().DomainFinish -= myHandler;
+				ConversionUtilities.Utility.Instance().DomainFinish -= domainFinishHandler;
 				HasAttachedFinish = false;
 				try
 				{
@@ -376,11 +373,11 @@ namespace ConversionWizard.Controls
 				{
 					workers = ConversionUtilities.Utility.Instance().ThreadPool.ToArray();
 				}
-				foreach (System.Threading.Thread x in workers)
+				foreach (System.Threading.Thread worker in workers)
 				{
 					try
 					{
-					x.Abort();
+						worker.Abort();
 					}
 					catch{}
 				}
