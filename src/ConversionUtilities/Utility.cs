@@ -470,12 +470,12 @@ namespace ConversionUtilities
                         string subscribersPath = Path.Combine(ml.topDir, @"users.lst");
                         if (File.Exists(subscribersPath))
                         {
-                            StreamWriter sr = new StreamWriter(GetWriteStream(listFullPath + @"\subscribers.txt"));
+                            StreamWriter subscribers = new StreamWriter(GetWriteStream(listFullPath + @"\subscribers.txt"));
                             foreach (string sub in GetEmailAddresses(subscribersPath))
                             {
-                                sr.WriteLine(sub);
+                                subscribers.WriteLine(sub);
                             }
-                            sr.Close();
+                            subscribers.Close();
                         }
 
                         string digestSubscribersPath = Path.Combine(ml.topDir, "Digest.lst");
