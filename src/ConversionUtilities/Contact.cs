@@ -10,7 +10,7 @@ namespace ConversionUtilities
 		public Contact (string Name, string Email)
 		{
 			// split up the name first
-			string[] NameArr = Name.Split (char.Parse(" "));
+			string[] NameArr = Name.Split(' ');
 			// only exactly two space-separated words are split; "Smith, John" gives last Smith,
 			// first John, anything else stays whole in FirstName
 			if (NameArr.Length == 2)

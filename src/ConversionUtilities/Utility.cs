@@ -377,8 +377,6 @@ namespace ConversionUtilities
             Domain d = info.Domain;
             string destDir = info.DestDir;
 
-            int failedAccountCount = 0;
-
 
             string domainFullPath = destDir;
             // An existing destination folder is cleared first so output from an earlier run is not
@@ -558,8 +556,6 @@ namespace ConversionUtilities
                 catch (Exception ex)
                 {
                     LogUser(mb.Name, d.Name, ex);
-                    // failedAccountCount counts failed users and aliases. It is only incremented here.
-                    failedAccountCount++;
                 }
 
 
@@ -587,7 +583,6 @@ namespace ConversionUtilities
                 catch (Exception ex)
                 {
                     LogUser(fwd.Name + "[alias]", d.Name, ex);
-                    failedAccountCount++;
                 }
 
             }
